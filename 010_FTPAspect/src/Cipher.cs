@@ -11,7 +11,7 @@ namespace FTP.Aspect
     {
         public static object Encrypt(string ns, string cl, string member, Interfaces.TypeOfMembers type, Interfaces.JPoint jp, Interfaces.Time time, Type ResultType, object ResultVal, Interfaces.Param[] Params, object OBJECT_THIS, IReflection ir)
         {
-            if (time == Time.Before)
+            if (time == Time.BEFORE)
             {
                 Assembly myAssembly = ir.MyGetAssembly();
                 Type miTipo;
@@ -55,7 +55,7 @@ namespace FTP.Aspect
 
         public static object Decrypt(string ns, string cl, string member, Interfaces.TypeOfMembers type, Interfaces.JPoint jp, Interfaces.Time time, Type ResultType, object ResultVal, Interfaces.Param[] Params, object OBJECT_THIS, IReflection ir)
         {
-            if (time == Time.Before)
+            if (time == Time.BEFORE)
             {
                 Assembly myAssembly = ir.MyGetAssembly();
                 Type miTipo;

@@ -36,6 +36,14 @@ namespace PointCut
         }
 
         /// <summary>
+        /// Each text becomes an Identifier, so a "*" in it makes a wildcard pattern.
+        /// </summary>
+        public MethodJoinPoint(ArrayList timeArray, string returnType, string nameSpace, string Class, string methodName, string parameters)
+            : this(timeArray, new Identifier(returnType), new Identifier(nameSpace), new Identifier(Class), new Identifier(methodName), new ArrayList(new object[] { new Identifier(parameters) }))
+        {
+        }
+
+        /// <summary>
         /// Same nested table walk as in FieldJoinPoint, with method names checked against
         /// methodName at the member level.
         /// </summary>

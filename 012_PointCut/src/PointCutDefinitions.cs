@@ -54,7 +54,7 @@ namespace PointCut{
 		/// <summary>
 		/// Stops at the first matching join point; true if any join point matches.
 		/// </summary>
-		public bool ToBeInjected(string ns, string cl, string member, string jptype, Time time){
+		public bool ToBeInjected(string ns, string cl, string member, string jptype, Interfaces.Time time){
 			foreach( JoinPoint jp in joinPointList )
 				if( jp.ToBeInjected(ns, cl, member, jptype, time) )
 					return true;
@@ -62,9 +62,9 @@ namespace PointCut{
 		}//ToBeInjected
 
 		/// <summary>
-		/// Advice marked All is returned for every requested injection type.
+		/// Advice marked STATIC_DYNAMIC is returned for every requested injection type.
 		/// </summary>
-		public ArrayList GetAdviceList(string ns, string cl, string member, string jptype, Time time,
+		public ArrayList GetAdviceList(string ns, string cl, string member, string jptype, Interfaces.Time time,
 														TypeOfInjection type){
 			ArrayList adviceList = new ArrayList();
 				JoinPoint jp;
@@ -73,7 +73,7 @@ namespace PointCut{
 				jp = (JoinPoint)j;
 				if( jp.ToBeInjected(ns, cl, member, jptype, time) ){
 					foreach(Advice advice in jp.GetAdviceList ()){
-						if(((Advice)advice).GetTypeOfInjection() == type || ((Advice)advice).GetTypeOfInjection() == TypeOfInjection.All)
+						if(((Advice)advice).GetTypeOfInjection() == type || ((Advice)advice).GetTypeOfInjection() == TypeOfInjection.STATIC_DYNAMIC)
 							adviceList.Add(advice);
 					}//internal for
 				}
@@ -81,14 +81,14 @@ namespace PointCut{
 			return adviceList;
 		}//GetAdviceList
 		/// <summary>
-		/// Filters twice: the join point and each of its advice must be Static or All.
+		/// Filters twice: the join point and each of its advice must be STATIC or STATIC_DYNAMIC.
 		/// </summary>
 		public ArrayList GetAdviceListStatic(){
 			ArrayList res = new ArrayList();
 			foreach( JoinPoint jp in joinPointList ){
-				if(jp.GetTypeOfInjection() == TypeOfInjection.All || jp.GetTypeOfInjection() == TypeOfInjection.Static)
+				if(jp.GetTypeOfInjection() == TypeOfInjection.STATIC_DYNAMIC || jp.GetTypeOfInjection() == TypeOfInjection.STATIC)
 				foreach(Advice advice in jp.GetAdviceList ()){
-						if(advice.GetTypeOfInjection() == TypeOfInjection.All || advice.GetTypeOfInjection() == TypeOfInjection.Static)
+						if(advice.GetTypeOfInjection() == TypeOfInjection.STATIC_DYNAMIC || advice.GetTypeOfInjection() == TypeOfInjection.STATIC)
 						res.Add(advice);
 					}
 			}
@@ -96,14 +96,14 @@ namespace PointCut{
 		}
 
 		/// <summary>
-		/// Same two-level filter as the static list, but with Dynamic or All.
+		/// Same two-level filter as the static list, but with DYNAMIC or STATIC_DYNAMIC.
 		/// </summary>
 		public ArrayList GetAdviceListDinamic(){
 			ArrayList res = new ArrayList();
 			foreach( JoinPoint jp in joinPointList ){
-				if(jp.GetTypeOfInjection() == TypeOfInjection.All || jp.GetTypeOfInjection() == TypeOfInjection.Dynamic)
+				if(jp.GetTypeOfInjection() == TypeOfInjection.STATIC_DYNAMIC || jp.GetTypeOfInjection() == TypeOfInjection.DYNAMIC)
 				foreach(Advice advice in jp.GetAdviceList ()){
-						if(advice.GetTypeOfInjection() == TypeOfInjection.All || advice.GetTypeOfInjection() == TypeOfInjection.Dynamic)
+						if(advice.GetTypeOfInjection() == TypeOfInjection.STATIC_DYNAMIC || advice.GetTypeOfInjection() == TypeOfInjection.DYNAMIC)
 						res.Add(advice);
 					}
 			}

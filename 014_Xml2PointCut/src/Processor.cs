@@ -1,3 +1,4 @@
+using PointCut;
 namespace Xml2PointCut
 {
 using System;
@@ -6,7 +7,6 @@ using System.Xml.Schema;
 using System.Collections;
 using Altova.Xml;
 using GramaticaPointcuts;
-using PointCut;
 using GramaticaPointcuts.po;
 using Interfaces;
 
