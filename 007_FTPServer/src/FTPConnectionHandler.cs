@@ -596,7 +596,7 @@ namespace FTP.Server
 				string home = Path.GetFullPath(homeDirectory.Replace("/", "\\")).TrimEnd('\\');
 				string target = Path.GetFullPath(psDirectory.Replace("/", "\\")).TrimEnd('\\');
 				if (string.Equals(target, home, StringComparison.OrdinalIgnoreCase)) return true;
-				return target.StartsWith(home + "\\", StringComparison.OrdinalIgnoreCase);
+				return target.StartsWith(home + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
 			}
 			catch (Exception e)
 			{
@@ -671,7 +671,7 @@ namespace FTP.Server
 
 			if (absoluteDirectory.Length == 0) absoluteDirectory = "/";
 
-			if (absoluteDirectory.IndexOf(".") >= 0) return false;
+			if (absoluteDirectory.Replace(moLoggedInUser.HomeDirectory, "").IndexOf(".") >= 0) return false;
 			if (absoluteDirectory.Length < moLoggedInUser.HomeDirectory.Length) return false;
 			string sub = absoluteDirectory.Substring(0, moLoggedInUser.HomeDirectory.Length);
 			if (sub != moLoggedInUser.HomeDirectory) return false;

@@ -35,7 +35,8 @@ namespace FTP.Server
 
 		public string HomeDirectory
 		{
-			get { return msHomeDirectory.Replace('\\', '/'); }
+			// A relative home lies beside the server's exe, where users.xml is.
+			get { return System.IO.Path.Combine(Utility.ApplicationPath, msHomeDirectory).Replace('\\', '/'); }
 		}
 
 		public bool Active
