@@ -455,7 +455,7 @@ namespace FTP.NET
 		private void WriteBookmarks()
 		{
 			FTPBookmark bookmark;
-			XmlTextWriter output = new XmlTextWriter("bookmarks.xml", Encoding.UTF8);
+			XmlTextWriter output = new XmlTextWriter("Bookmarks.xml", Encoding.UTF8);
 
 			output.WriteStartDocument(true);
 			output.WriteStartElement("bookmarks");

@@ -95,15 +95,15 @@ namespace FTP.NET
 
 			// Images used for the directory listings
 			ilDirectoryListings.ImageSize = new Size(16, 16);
-			ilDirectoryListings.Images.Add(Image.FromFile(".\\images\\DirClosed.bmp"));
-			ilDirectoryListings.Images.Add(Image.FromFile(".\\images\\DirOpen.bmp"));
-			ilDirectoryListings.Images.Add(Image.FromFile(".\\images\\File.bmp"));
-			ilDirectoryListings.Images.Add(Image.FromFile(".\\images\\DirBack.bmp"));
+			ilDirectoryListings.Images.Add(Image.FromFile("images/DirClosed.bmp"));
+			ilDirectoryListings.Images.Add(Image.FromFile("images/DirOpen.bmp"));
+			ilDirectoryListings.Images.Add(Image.FromFile("images/File.bmp"));
+			ilDirectoryListings.Images.Add(Image.FromFile("images/DirBack.bmp"));
 			
 			ilToolbar.ImageSize = new Size(32, 32);
-			ilToolbar.Images.Add(Image.FromFile(".\\images\\Connect.bmp"));
-			ilToolbar.Images.Add(Image.FromFile(".\\images\\Disconnect.bmp"));
-			ilToolbar.Images.Add(Image.FromFile(".\\images\\Help.bmp"));
+			ilToolbar.Images.Add(Image.FromFile("images/Connect.bmp"));
+			ilToolbar.Images.Add(Image.FromFile("images/Disconnect.bmp"));
+			ilToolbar.Images.Add(Image.FromFile("images/Help.bmp"));
 
 			host = "";
 			user = "";
@@ -1006,16 +1006,13 @@ namespace FTP.NET
 			FileSystemInfo[] fsi = di.GetFileSystemInfos();
 			int numDirs = 0;
 
-			// Every folder except "c:\" gets a ".." entry. Its parent is cut at the last
-			// backslash, and a bare drive such as "c:" gets its backslash back, so "c:\dir" leads
-			// to "c:\".
-			if (path != @"c:\") 
+			// Every folder except the drive's root gets a ".." entry that leads to its parent
+			// folder, so "c:\dir" leads to "c:\".
+			if (path != Path.GetPathRoot(path)) 
 			{
 				FTPItem item = new FTPItem(host,port);
 				item.name = "..";
-				item.localPath = path.Substring(0,path.LastIndexOf(@"\"));
-				if (item.localPath.Substring(item.localPath.Length-1)==":")
-					item.localPath+=@"\";
+				item.localPath = Path.GetDirectoryName(path);
 				item.dir = true;
 				Dirs.Add("..",item);		
 			}
@@ -1340,9 +1337,9 @@ namespace FTP.NET
 			this.localDirs = new Hashtable();
 			this.remoteDirs = new Hashtable();
 
-			// The local list starts at "c:\", the folder that gets no ".." entry.
-			this.populateLocalDirs("c:\\");
-			this.PopulateList("c:\\", this.lvLocal);
+			// The local list starts at the current drive's root, the folder that gets no ".." entry.
+			this.populateLocalDirs(Path.GetPathRoot(Directory.GetCurrentDirectory()));
+			this.PopulateList(Path.GetPathRoot(Directory.GetCurrentDirectory()), this.lvLocal);
 
 			port = 21;
 
