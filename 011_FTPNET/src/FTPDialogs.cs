@@ -9,7 +9,7 @@ namespace FTP.NET
 	/// </summary>
 	public class FTPDialog : Form
 	{
-		private int top = 12;
+		protected int top = 12;
 
 		protected TextBox AddField(string label)
 		{
@@ -92,6 +92,7 @@ namespace FTP.NET
 			lbl.Location = new Point(12, 12);
 			lbl.Size = new Size(260, 32);
 			this.Controls.Add(lbl);
+			top = 48;
 			AddButtons(false);
 		}
 	}

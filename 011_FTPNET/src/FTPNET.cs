@@ -554,6 +554,7 @@ namespace FTP.NET
 			this.miDisconnect.Enabled = false;
 			this.miDisconnect.Index = 2;
 			this.miDisconnect.Text = "&Disconnect";
+			this.miDisconnect.Click += new System.EventHandler(this.miDisconnect_Click);
 			// 
 			// menuItem4
 			// 
@@ -1728,9 +1729,9 @@ namespace FTP.NET
 			e.CancelEdit = true;
 				
 			// Rows built by PopulateList have no Tag, so a null Tag means a rename.
-			if (this.lvLocal.FocusedItem.Tag != null) 
+			if (lvi.Tag != null) 
 			{
-				if (this.lvLocal.FocusedItem.Tag.ToString() == "FTPNET_CreateDir") 
+				if (lvi.Tag.ToString() == "FTPNET_CreateDir") 
 				{
 					try
 					{
@@ -1799,9 +1800,9 @@ namespace FTP.NET
 			lvRemote.LabelEdit = false;
 
 
-			if (this.lvRemote.FocusedItem.Tag != null) 
+			if (lvi.Tag != null) 
 			{
-				if (this.lvRemote.FocusedItem.Tag.ToString() == "FTPNET_CreateDir") 
+				if (lvi.Tag.ToString() == "FTPNET_CreateDir") 
 				{
 					try
 					{
@@ -2065,6 +2066,11 @@ namespace FTP.NET
 		private void miConnect_Click(object sender, System.EventArgs e)
 		{
 			this.Connect();
+		}
+
+		private void miDisconnect_Click(object sender, System.EventArgs e)
+		{
+			this.Disconnect();
 		}
 
 		private void pnlQueue_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
