@@ -63,8 +63,19 @@ namespace Tests
 				serverReader = (StreamReader)Change("Server", server, "GetSrReceiver", Time.AFTER);
 			});
 			accept.Start();
-			Thread.Sleep(500);
-			StreamWriter clientWriter = (StreamWriter)Change("Client", client, "GetSwSender", Time.BEFORE);
+			StreamWriter clientWriter = null;
+			// The client's advice connects again on the next call until the server listens.
+			for (int i = 0; clientWriter == null; i++)
+			{
+				try
+				{
+					clientWriter = (StreamWriter)Change("Client", client, "GetSwSender", Time.BEFORE);
+				}
+				catch (System.Reflection.TargetInvocationException) when (i < 50)
+				{
+					Thread.Sleep(100);
+				}
+			}
 			StreamReader clientReader = (StreamReader)Change("Client", client, "GetSrReceiver", Time.BEFORE);
 			Assert.True(accept.Join(5000));
 
