@@ -62,16 +62,6 @@ namespace Weaver
 	public class Communicator
 	{
 		public StreamWriter swSender = new StreamWriter(Console.OpenStandardOutput());
-
-		public StreamWriter GetSwSender()
-		{
-			return swSender;
-		}
-
-		public StreamReader GetSrReceiver()
-		{
-			return null;
-		}
 	}
 
 	public class Program
