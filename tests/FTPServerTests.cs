@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
@@ -57,6 +58,27 @@ namespace Tests
 				Assert.StartsWith("150", ftp.Send("RETR ../../users.xml"));
 				Assert.StartsWith("550", ftp.Read());
 				data.Close();
+			}
+		}
+
+		[Fact]
+		public void ListsInActiveModeAfterAPassiveTransfer()
+		{
+			using (FtpSession ftp = LoggedIn())
+			{
+				TcpClient data = ftp.Passive();
+				Assert.StartsWith("150", ftp.Send("LIST"));
+				Assert.Contains(" FTP\r\n", Encoding.ASCII.GetString(ReadAll(data)));
+				Assert.StartsWith("226", ftp.Read());
+
+				TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+				listener.Start();
+				int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+				Assert.StartsWith("200", ftp.Send("PORT 127,0,0,1," + port / 256 + "," + port % 256));
+				Assert.StartsWith("150", ftp.Send("LIST"));
+				Assert.Contains(" FTP\r\n", Encoding.ASCII.GetString(ReadAll(listener.AcceptTcpClient())));
+				Assert.StartsWith("226", ftp.Read());
+				listener.Stop();
 			}
 		}
 

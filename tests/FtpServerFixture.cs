@@ -47,6 +47,8 @@ namespace Tests
 
 		public FtpSession()
 		{
+			// A reply that never comes fails the test instead of hanging it.
+			control.ReceiveTimeout = 10000;
 			reader = new StreamReader(control.GetStream());
 			writer = new StreamWriter(control.GetStream());
 			Greeting = reader.ReadLine();

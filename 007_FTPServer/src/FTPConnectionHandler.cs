@@ -204,6 +204,7 @@ namespace FTP.Server
 							address = address.Replace(',', '.');
 							msClientIP = PortParseIP(address);
 							miClientPort = PortParsePort(address);
+							mbPassive = false;
 							WriteControl("200 Port command successful.");
 						}
 					}
