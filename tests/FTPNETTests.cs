@@ -83,7 +83,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void FormListsTheLocalRootAndItsQueueReportsAFailedTransfer()
+		public void FormListsTheLocalRootAndItsQueueSendsRowsListedBeforeConnecting()
 		{
 			using (FTPNET form = new FTPNET())
 			{
@@ -94,26 +94,41 @@ namespace Tests
 				foreach (string dir in Directory.GetDirectories(root))
 					Assert.Contains(lvLocal.Items.Cast<ListViewItem>(), i => i.Text == Path.GetFileName(dir));
 
+				// Rows listed before connecting have no host and port 0, as the form makes them.
+				string source = Path.GetTempFileName();
+				byte[] content = Enumerable.Range(0, 30000).Select(i => (byte)(i * 3)).ToArray();
+				File.WriteAllBytes(source, content);
 				string target = Path.Combine(Path.GetTempPath(), "queued-sample.txt");
 				File.Delete(target);
-				FTPQueue queue = new FTPQueue("127.0.0.1", "demo_user", "<PASSWORD>", form);
-				queue.maxThreads = 2;
-				foreach (string name in new string[] { "sample.txt", "missing.txt" })
+				List<FTPItem> rows = new List<FTPItem>();
+				foreach (string name in new string[] { "queued-upload.bin", "sample.txt", "missing.txt" })
 				{
-					FTPItem item = new FTPItem("127.0.0.1", FtpServerFixture.Port);
+					FTPItem item = new FTPItem("", 0);
 					item.name = name;
 					item.remotePath = "/FTP/Test/" + name;
-					item.localPath = name == "sample.txt" ? target : Path.Combine(Path.GetTempPath(), name);
-					item.direction = FTPDirection.Down;
-					queue.queuedItems.Add(item);
+					item.localPath = name == "queued-upload.bin" ? source : name == "sample.txt" ? target : Path.Combine(Path.GetTempPath(), name);
+					item.direction = name == "queued-upload.bin" ? FTPDirection.Up : FTPDirection.Down;
+					rows.Add(item);
 				}
+
+				foreach (object[] value in new object[][] { new object[] { "host", "127.0.0.1" }, new object[] { "port", FtpServerFixture.Port }, new object[] { "user", "demo_user" }, new object[] { "password", "<PASSWORD>" } })
+					typeof(FTPNET).GetField((string)value[0], BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, value[1]);
+				Assert.True((bool)typeof(FTPNET).GetMethod("ConnectToServer", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null));
+				FTPQueue queue = Field<FTPQueue>(form, "queue");
+				queue.maxThreads = 3;
+				queue.queuedItems.AddRange(rows);
 				queue.CheckQueue();
 				Assert.Empty(queue.queuedItems);
 
+				string uploaded = "ftproot/FTP/Test/queued-upload.bin";
 				ListView lvFailures = Field<ListView>(form, "lvFailures");
-				PumpUntil(() => lvFailures.Items.Count > 0 && File.Exists(target) && new FileInfo(target).Length > 0);
+				PumpUntil(() => lvFailures.Items.Count > 0 && File.Exists(target) && new FileInfo(target).Length > 0 && File.Exists(uploaded) && new FileInfo(uploaded).Length == content.Length);
+				Assert.Equal(content, File.ReadAllBytes(uploaded));
 				Assert.Equal(File.ReadAllText("ftproot/FTP/Test/sample.txt"), File.ReadAllText(target));
 				Assert.Equal("missing.txt", lvFailures.Items.Cast<ListViewItem>().Single().Text);
+				typeof(FTPNET).GetMethod("Disconnect", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+				File.Delete(uploaded);
+				File.Delete(source);
 				File.Delete(target);
 			}
 		}

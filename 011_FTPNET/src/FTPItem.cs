@@ -39,8 +39,8 @@ namespace FTP.NET
 		public string password = "";
 		public UpdateStatus delegateUpdateStatus;
 
-		private string host;
-		private int port;
+		internal string host;
+		internal int port;
 		private TcpClient control;
 		private StreamReader reader;
 		private StreamWriter writer;

@@ -26,7 +26,7 @@ namespace FTP.NET
 		private string host;
 		private string user;
 		private string password;
-		private int port;
+		internal int port;
 		private TabPage tabPage1;
 		private ColumnHeader columnHeader5;
 		private ColumnHeader columnHeader6;

@@ -6,7 +6,9 @@ namespace FTP.NET
 {
 	/// <summary>
 	/// Transfers waiting to run, started each on its own thread while fewer than maxThreads run.
-	/// The form's progress panels and queue rows are keyed by the transfer's source path.
+	/// The form's progress panels and queue rows are keyed by the transfer's source path. A
+	/// transfer goes to the queue's host on the port the form connected to, whatever host and port
+	/// its row was listed with.
 	/// </summary>
 	public class FTPQueue
 	{
@@ -14,6 +16,7 @@ namespace FTP.NET
 		public int maxThreads = 1;
 
 		private string host;
+		private int port;
 		private string user;
 		private string password;
 		private FTPNET form;
@@ -23,6 +26,7 @@ namespace FTP.NET
 		public FTPQueue(string host, string user, string password, FTPNET form)
 		{
 			this.host = host;
+			this.port = form.port;
 			this.user = user;
 			this.password = password;
 			this.form = form;
@@ -40,6 +44,8 @@ namespace FTP.NET
 				{
 					FTPItem item = (FTPItem)queuedItems[0];
 					queuedItems.RemoveAt(0);
+					item.host = host;
+					item.port = port;
 					item.user = user;
 					item.password = password;
 					item.delegateUpdateStatus = new UpdateStatus(this.UpdateStatus);
