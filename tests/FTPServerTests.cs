@@ -35,8 +35,12 @@ namespace Tests
 				Assert.StartsWith("220", ftp.Greeting);
 				Assert.StartsWith("331", ftp.Send("USER demo_user"));
 				Assert.StartsWith("530", ftp.Send("PASS wrong"));
-				Assert.StartsWith("331", ftp.Send("USER demo_user"));
-				Assert.StartsWith("230", ftp.Send("PASS <PASSWORD>"));
+				// A command split over two segments, then two commands in one.
+				ftp.Write("US");
+				System.Threading.Thread.Sleep(200);
+				Assert.StartsWith("331", ftp.Send("ER demo_user"));
+				Assert.StartsWith("230", ftp.Send("PASS <PASSWORD>\r\nPWD"));
+				Assert.StartsWith("257", ftp.Read());
 				Assert.Equal("221 Goodbye.", ftp.Send("QUIT"));
 			}
 		}
@@ -51,6 +55,9 @@ namespace Tests
 				Assert.StartsWith("550", ftp.Send("CWD ../.."));
 				Assert.StartsWith("250", ftp.Send("CWD /FTP/Test"));
 				Assert.Equal("257 \"/FTP/Test\" is current directory.", ftp.Send("XPWD"));
+				Assert.StartsWith("250", ftp.Send("CWD .."));
+				Assert.Equal("257 \"/FTP\" is current directory.", ftp.Send("PWD"));
+				Assert.StartsWith("250", ftp.Send("CWD Test"));
 				Assert.StartsWith("250", ftp.Send("CDUP"));
 				Assert.Equal("257 \"/FTP\" is current directory.", ftp.Send("PWD"));
 				Assert.StartsWith("550", ftp.Send("CWD missing"));
@@ -58,6 +65,16 @@ namespace Tests
 				Assert.StartsWith("150", ftp.Send("RETR ../../users.xml"));
 				Assert.StartsWith("550", ftp.Read());
 				data.Close();
+
+				// Paths with a slash, from the FTP root and from the current folder.
+				byte[] sample = File.ReadAllBytes(Path.Combine(FTP.Server.Utility.ApplicationPath, "ftproot/FTP/Test/sample.txt"));
+				foreach (string path in new[] { "/FTP/Test/sample.txt", "Test/sample.txt" })
+				{
+					data = ftp.Passive();
+					Assert.StartsWith("150", ftp.Send("RETR " + path));
+					Assert.Equal(sample, ReadAll(data));
+					Assert.StartsWith("226", ftp.Read());
+				}
 			}
 		}
 
@@ -66,7 +83,10 @@ namespace Tests
 		{
 			using (FtpSession ftp = LoggedIn())
 			{
+				// A new PASV stops the listener of the one before.
+				TcpClient stale = ftp.Passive();
 				TcpClient data = ftp.Passive();
+				Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", ((IPEndPoint)stale.Client.RemoteEndPoint).Port));
 				Assert.StartsWith("150", ftp.Send("LIST"));
 				Assert.Contains(" FTP\r\n", Encoding.ASCII.GetString(ReadAll(data)));
 				Assert.StartsWith("226", ftp.Read());

@@ -56,9 +56,17 @@ namespace Tests
 
 		public string Send(string command)
 		{
-			writer.Write(command + "\r\n");
-			writer.Flush();
+			Write(command + "\r\n");
 			return reader.ReadLine();
+		}
+
+		/// <summary>
+		/// Sends the text as it is, without a line end, and reads no reply.
+		/// </summary>
+		public void Write(string text)
+		{
+			writer.Write(text);
+			writer.Flush();
 		}
 
 		public string Read()

@@ -30,6 +30,9 @@ namespace FTP.Server
 
 		private string msLastFile;
 
+		// What the client sent after the last command line read
+		private string msPendingControl = "";
+
 		// If the Passive Mode is Used than bPassive set to True
 		private bool mbPassive = false;
 
@@ -239,8 +242,10 @@ namespace FTP.Server
 						{
 							try
 							{
-								Interlocked.Increment(ref miMassivePort);
-								moPassiveSocket = new TcpListener(((IPEndPoint)moClient.Client.LocalEndPoint).Address, miMassivePort);
+								// The port wraps back to 3501 past the highest one
+								int liPort = 3501 + (Interlocked.Increment(ref miMassivePort) - 3501) % (IPEndPoint.MaxPort - 3500);
+								if (moPassiveSocket != null) moPassiveSocket.Stop();
+								moPassiveSocket = new TcpListener(((IPEndPoint)moClient.Client.LocalEndPoint).Address, liPort);
 								mbPassive = true;
 								moPassiveSocket.Start();
 								changedPort = true;
@@ -366,8 +371,8 @@ namespace FTP.Server
 				if (s.Connected)
 				{
 					if (writeGoodbye) WriteControl("221 Goodbye.");
-					moClient.Close();
 				}
+				moClient.Close();
 			}
 			try
 			{
@@ -385,8 +390,9 @@ namespace FTP.Server
 		{
 			try
 			{
-				if (psDirectory.IndexOf("/") >= 0)
+				if (psDirectory.StartsWith("/"))
 				{
+					psDirectory = moLoggedInUser.HomeDirectory + psDirectory;
 					// Check Directory Traversal Vuln
 					if (!AllowAccessToDirectory(psDirectory)) return false;
 					Directory.CreateDirectory(psDirectory.Replace("/", "\\"));
@@ -412,8 +418,9 @@ namespace FTP.Server
 		{
 			try
 			{
-				if (psDirectory.IndexOf("/") >= 0)
+				if (psDirectory.StartsWith("/"))
 				{
+					psDirectory = moLoggedInUser.HomeDirectory + psDirectory;
 					// Check Directory Traversal Vuln
 					if (!AllowAccessToDirectory(psDirectory)) return false;
 					Directory.Delete(psDirectory.Replace("/", "\\"), true);
@@ -441,8 +448,9 @@ namespace FTP.Server
 
 			try
 			{
-				if (psFile.IndexOf("/") >= 0)
+				if (psFile.StartsWith("/"))
 				{
+					psFile = moLoggedInUser.HomeDirectory + psFile;
 					// Check Directory Traversal Vuln
 					if (!AllowAccessToDirectory(psFile)) return false;
 					File.Delete(psFile.Replace("/", "\\"));
@@ -474,7 +482,7 @@ namespace FTP.Server
 			BinaryWriter moDataStream = null;
 			try
 			{
-				if (psFile.IndexOf("/") < 0) psFile = CurrentDirectory + "/" + psFile;
+				psFile = (psFile.StartsWith("/") ? moLoggedInUser.HomeDirectory : CurrentDirectory + "/") + psFile;
 
 				// Check Directory Traversal Vuln
 				if (!AllowAccessToDirectory(psFile)) return false;
@@ -517,6 +525,7 @@ namespace FTP.Server
 				try
 				{
 					if (moDataStream != null) moDataStream.Close();
+					moDataSocket.Close();
 				}
 				catch
 				{
@@ -532,9 +541,9 @@ namespace FTP.Server
 			try
 			{
 				string Path;
-				if (psFile.IndexOf("/") >= 0)
+				if (psFile.StartsWith("/"))
 				{
-					Path = psFile.Replace('/', '\\');
+					Path = (moLoggedInUser.HomeDirectory + psFile).Replace('/', '\\');
 				}
 				else
 				{
@@ -581,6 +590,7 @@ namespace FTP.Server
 				try
 				{
 					if (moDataStream != null) moDataStream.Close();
+					moDataSocket.Close();
 				}
 				catch
 				{
@@ -648,7 +658,7 @@ namespace FTP.Server
 				if ((psDirectory.Length > 1) && (psDirectory[psDirectory.Length - 1] == '/'))
 				{
 					psDirectory = psDirectory.Substring(0, psDirectory.Length - 1);
-					absoluteDirectory = moLoggedInUser.HomeDirectory + "/" + psDirectory;
+					absoluteDirectory = (psDirectory.StartsWith("/") ? moLoggedInUser.HomeDirectory : CurrentDirectory) + "/" + psDirectory;
 				}
 				else
 				{
@@ -660,7 +670,7 @@ namespace FTP.Server
 					{
 						if ((psDirectory.Length >= 2) && (psDirectory[0] == '.') && (psDirectory[1] == '.') && (this.CurrentDirectory.Length > 1))
 						{
-							absoluteDirectory = moLoggedInUser.HomeDirectory + "/" + CurrentDirectory.Substring(0, CurrentDirectory.LastIndexOf("/"));
+							absoluteDirectory = CurrentDirectory.Substring(0, CurrentDirectory.LastIndexOf("/"));
 						}
 						else
 						{
@@ -707,7 +717,7 @@ namespace FTP.Server
 			{
 				DirectoryInfo sdir = ssubDir[i];
 				DateTime lastModified = Convert.ToDateTime(sdir.CreationTime.ToString());
-				string date = lastModified.ToString("MMM dd hh:mm");
+				string date = lastModified.ToString("MMM dd HH:mm");
 				string filename = sdir.Name;
 				send.Send(Encoding.Default.GetBytes("drwxrwxrwx 1 user group 0 " + date + " " + filename + "\r\n"));
 			}
@@ -718,12 +728,13 @@ namespace FTP.Server
 				FileInfo sf = ssfiles[i];
 
 				DateTime lastModified = Convert.ToDateTime(sf.CreationTime.ToString());
-				string date = lastModified.ToString("MMM dd hh:mm");
+				string date = lastModified.ToString("MMM dd HH:mm");
 				string size = sf.Length.ToString();
 				string name = sf.Name;
 				send.Send(Encoding.Default.GetBytes("-rwxrwxrwx 1 user group " + size + " " + date + " " + name + "\r\n"));
 			}
 			send.Shutdown(SocketShutdown.Both);
+			send.Close();
 		}
 
 		private string Site(string parameters)
@@ -810,33 +821,35 @@ namespace FTP.Server
 
 		private string ReadControl()
 		{
-			string lResponse = "";
+			string lResponse = msPendingControl;
 			byte[] lBuffer = new byte[64];
+			int liRead = 0;
 
 			try
 			{
-				if ((moClient.GetStream().CanRead) && (moClient.GetStream().Read(lBuffer, 0, lBuffer.Length) >= 0))
+				if ((moClient.GetStream().CanRead) && (lResponse.IndexOf('\n') >= 0 || (liRead = moClient.GetStream().Read(lBuffer, 0, lBuffer.Length)) > 0))
 				{
 					//convert buffer into ASCII code
-					lResponse = Encoding.ASCII.GetString(lBuffer);
+					lResponse = lResponse + Encoding.ASCII.GetString(lBuffer, 0, liRead);
 
 					// if the End-of-Line is not found then we are not at the end of the socket:
-					// keep reading untill we find it
-					while (lResponse.IndexOf('\n') < 0 && lResponse[0] != 0)
+					// keep reading untill we find it or the client closes
+					while (lResponse.IndexOf('\n') < 0 && liRead > 0)
 					{
 						// Alocate the Buffer again:
 						lBuffer = new byte[64];
 
 						//Read the next chunck
-						moClient.GetStream().Read(lBuffer, 0, lBuffer.Length);
+						liRead = moClient.GetStream().Read(lBuffer, 0, lBuffer.Length);
 
 						//Convert to ASCII and add it to the already read data
-						lResponse = lResponse + Encoding.ASCII.GetString(lBuffer);
+						lResponse = lResponse + Encoding.ASCII.GetString(lBuffer, 0, liRead);
 					}
 
-					if ((lResponse.Length == 64) && (lResponse[0] == 0)) return "";
+					if (lResponse.IndexOf('\n') < 0) return "";
 
-					//Remove the protocol /r/n from the response
+					//Remove the protocol /r/n from the response, keeping what follows for the next read
+					msPendingControl = lResponse.Substring(lResponse.IndexOf("\n") + 1);
 					lResponse = lResponse.Substring(0, lResponse.IndexOf("\n")).Trim();
 
 					if (moLoggedInUser != null)

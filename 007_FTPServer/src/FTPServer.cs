@@ -84,8 +84,8 @@ namespace FTP.Server
                     FTPConnectionHandler loConnectionHandler = new FTPConnectionHandler(moServerListener.AcceptTcpClient(), this);
                     Thread loThread = new Thread(new ThreadStart(loConnectionHandler.StartProcessing));
                     loThread.Start();
-                    // Threads are only added, never removed, so the list grows with every
-                    // connection accepted.
+                    // Threads that have ended leave the list as each new one is added.
+                    foreach (Thread loEnded in mcoClients.ToArray()) if (!loEnded.IsAlive) mcoClients.Remove(loEnded);
                     mcoClients.Add(loThread);
                 }
             }
@@ -103,9 +103,8 @@ namespace FTP.Server
             catch (Exception exc)
             {
 				if (moLogger.IsDebugEnabled) moLogger.Debug(exc);
-				// miListenCount is never incremented here, so with the initial 0 this retries only
-				// when miMaxConnections is negative; otherwise it gives up.
-				if (miListenCount > miMaxConnections)
+				// Retries up to miMaxConnections times, then gives up.
+				if (++miListenCount <= miMaxConnections)
 				{
 					if (moLogger.IsWarnEnabled) moLogger.Warn("Unable to listen to incomming connections, trying again...");
 					Thread.Sleep(5000);

@@ -37,7 +37,7 @@ namespace FTP.Server
                 return loSpan.Minutes + "min," + loSpan.Seconds + "sec," + loSpan.Milliseconds + "ms";
 
             // only show if we go past 1 hour, otherwise it looks weird
-            return loSpan.Hours + "h," + loSpan.Minutes + "min," + loSpan.Seconds + "sec," + loSpan.Milliseconds + "ms";
+            return (int)loSpan.TotalHours + "h," + loSpan.Minutes + "min," + loSpan.Seconds + "sec," + loSpan.Milliseconds + "ms";
         }
 
         public static void SendScrollToEndMsg(System.IntPtr poHandle)
@@ -268,7 +268,7 @@ namespace FTP.Server
 
             proc.WaitForExit(15000);
             
-            return new ExecuteResult(lsOut, proc.ExitCode);
+            using (proc) return new ExecuteResult(lsOut, proc.ExitCode);
         }
 
     }
