@@ -38,6 +38,8 @@ namespace Tests
 			// Forwarded by a level-3 sender, the data keeps the level 5 it arrived with.
 			Assert.Equal("plan", Pass(3, 4, "plan"));
 			Assert.Equal("", Pass(3, 4, "memo"));
+			// After a static member, with no object to read a level from.
+			Assert.Equal(1, AccessControl.Aspect.DataFlow.DataFlowAspect.SensitivityLevel("Tests", "AdviceTests", "Pass", TypeOfMembers.METHOD, JPoint.METHODEXECUTION, Time.AFTER, typeof(string), null, null, null, new Weaver.Reflection()));
 		}
 
 		public class Communicator

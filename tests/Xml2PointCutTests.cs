@@ -61,6 +61,9 @@ namespace Tests
 			string path = Path.GetTempFileName();
 			File.WriteAllText(path, File.ReadAllText("prueba_todo.xml").Replace("<time>around</time>", "<time>never</time>"));
 			Assert.Null(new Processor().process(path));
+			// A namespace that no schema covers.
+			File.WriteAllText(path, File.ReadAllText("prueba_todo.xml").Replace("urn:gramaticapointcuts-schema", "urn:other"));
+			Assert.Null(new Processor().process(path));
 			File.Delete(path);
 		}
 	}

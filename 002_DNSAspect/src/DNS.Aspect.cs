@@ -20,11 +20,13 @@ namespace DNS.Aspect
         private static Thread thrMessaging;
 
         /// <summary>
-        /// Returns 1 at once while the link runs on its own thread. Each call starts another thread
-        /// and replaces the shared static fields.
+        /// Returns 1 at once while the link runs on its own thread. A call made while that thread
+        /// still runs starts no other.
         /// </summary>
         public static object Connect(string ns, string cl, string member, TypeOfMembers type, JPoint jp, Time time, Type ResultType, object ResultVal, Param[] Params, object OBJECT_THIS, IReflection ir)
         {
+            if (thrMessaging != null && thrMessaging.IsAlive)
+                return 1;
             thrMessaging = new Thread(ConnectToServer);
             thrMessaging.Start();
 

@@ -65,7 +65,8 @@ namespace AccessControl.Aspect.DataFlow
 
 				var method = ir.getMethod(t, types, member);
 
-				int sensitivityLevel = ((MainApplication)OBJECT_THIS).SecurityLevel;
+				// A static member has no application object, so it takes the level an unset one has.
+				int sensitivityLevel = (OBJECT_THIS == null) ? 0 : ((MainApplication)OBJECT_THIS).SecurityLevel;
 
 				if (member.Equals("SerializeData")) {
 

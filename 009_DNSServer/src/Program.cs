@@ -68,8 +68,8 @@ namespace DNS.Server
                 String name = sr.ReadLine();
                 Console.Out.WriteLine("Process " + name + " connected");
                 // Clients are added from the listener thread while the command loop walks the same
-                // list.
-                clients.Add(new Client(tcpClient, name));
+                // list, so both hold its lock.
+                lock (clients) clients.Add(new Client(tcpClient, name));
             }
         }
 
@@ -78,7 +78,7 @@ namespace DNS.Server
         /// </summary>
         private void Disconnect()
         {
-            foreach (Client client in clients)
+            lock (clients) foreach (Client client in clients)
                 client.Close();
 
             // Close every client first so each one receives "exit" before the listener thread is
@@ -92,7 +92,7 @@ namespace DNS.Server
         /// </summary>
         private void Disable()
         {
-            foreach (Client client in clients)
+            lock (clients) foreach (Client client in clients)
             {
                 client.Write("disable");
                 // Each reply is awaited before the next process is contacted, so one silent
@@ -110,7 +110,7 @@ namespace DNS.Server
             // The file is read again on every "enable", so edits to it apply to the next command
             // without restarting.
             doc.Load("Aspect.Cipher.xml");
-            foreach (Client client in clients)
+            lock (clients) foreach (Client client in clients)
             {
                 // The whole XML document travels as a single line after "enable -", so the process
                 // reads it with one ReadLine.

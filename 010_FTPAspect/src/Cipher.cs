@@ -144,7 +144,9 @@ namespace FTP.Aspect
                 CryptoStream CryptStream = new CryptoStream(MemStream, Decryptor, CryptoStreamMode.Read);
 
                 byte[] PlainTextBytes = new byte[CipherTextBytes.Length];
-                int ByteCount = CryptStream.Read(PlainTextBytes, 0, PlainTextBytes.Length);
+                int ByteCount = 0, ReadCount;
+                while ((ReadCount = CryptStream.Read(PlainTextBytes, ByteCount, PlainTextBytes.Length - ByteCount)) > 0)
+                    ByteCount += ReadCount;
 
                 MemStream.Close();
                 CryptStream.Close();

@@ -11,7 +11,8 @@ namespace Utilidades
 		private donde_escribo escribe_en;
 		/// <summary>
 		/// Each row pairs an IL type keyword (column 0) with the System type name it maps to
-		/// (column 1). BoxUnBox picks which column to search by its sentido argument.
+		/// (column 1). BoxUnBox searches column 1 and picks which column to write by its sentido
+		/// argument.
 		/// </summary>
 		private string [,] array_box= {
 				{"bool","Boolean"},
@@ -64,13 +65,12 @@ namespace Utilidades
         {
             if (this.escribe_en == donde_escribo.solo_consola | this.escribe_en == donde_escribo.consola_fichero)
             {
-                // Console.Write(object) prints the array's type name, not its bytes. The same is
-                // true of the file branch below.
-                System.Console.Write(cadena);
+                // Each byte as two hex digits and a space, as in an IL bytearray.
+                foreach (byte b in cadena) System.Console.Write("{0:X2} ", b);
             }
             if (this.escribe_en == donde_escribo.solo_fichero | this.escribe_en == donde_escribo.consola_fichero)
             {
-                this.sw.Write(cadena);
+                foreach (byte b in cadena) this.sw.Write("{0:X2} ", b);
                 this.sw.Flush();
             }
         }
@@ -194,13 +194,9 @@ namespace Utilidades
 						if(recorrer_lista>0){
 							this.Write(", ");
 						}
-						// Generic arguments are written by Namespace and Name only, without an
-						// assembly prefix and with no "valuetype" for non-primitive structs.
+						// A non-primitive argument is written as a type of its own.
 						if(!lista[recorrer_lista].IsPrimitive){
-							if(lista[recorrer_lista].IsClass){
-								this.Write(" class ");
-							}
-							this.Write(lista[recorrer_lista].Namespace+"."+lista[recorrer_lista].Name);
+							this.PrintTypeInIL(lista[recorrer_lista],este_assembly);
 						}
 						else if(lista[recorrer_lista].IsPrimitive){
 							this.PrintPrimitiveType(lista[recorrer_lista]);
@@ -269,10 +265,7 @@ namespace Utilidades
 						}
 						else{
 						if(!lista[recorrer_lista].IsPrimitive){
-							if(lista[recorrer_lista].IsClass){
-								this.Write(" class ");
-							}
-							this.Write(lista[recorrer_lista].Namespace+"."+lista[recorrer_lista].Name);
+							this.PrintTypeInIL(lista[recorrer_lista],este_assembly);
 						}
 						else if(lista[recorrer_lista].IsPrimitive){
 							this.PrintPrimitiveType(lista[recorrer_lista]);
@@ -286,8 +279,8 @@ namespace Utilidades
 
 
 		/// <summary>
-		/// Types that are not listed, for example UInt32 or Double[], write nothing at all, and the
-		/// caller gets no signal.
+		/// Types that are not listed, for example Double[], write nothing at all, and the caller
+		/// gets no signal.
 		/// </summary>
 		public void PrintPrimitiveType(System.Type t){
 			
@@ -337,6 +330,18 @@ namespace Utilidades
             {
                 this.Write("uint64 ");
             }
+            else if (t.Name.Equals("UInt32"))
+            {
+                this.Write("unsigned int32 ");
+            }
+            else if (t.Name.Equals("UInt16"))
+            {
+                this.Write("unsigned int16 ");
+            }
+            else if (t.Name.Equals("SByte"))
+            {
+                this.Write("int8 ");
+            }
             else if (t.Name.Equals("Int64[]"))
             {
                 this.Write("int64[] ");
@@ -378,6 +383,10 @@ namespace Utilidades
             {
                 this.Write("native int[] ");
             }
+            else if (t.Name.Equals("UIntPtr"))
+            {
+                this.Write("native unsigned int ");
+            }
 
 
 		}
@@ -393,9 +402,8 @@ namespace Utilidades
 			int posiciones= tipo.Name.IndexOf("&"); 
 			for (int posicion = 0; posicion <array_box.GetLength(0) && !hecho_box ; posicion++) {
 				// The name is cut at the first '[' or '&', so "Int32[]" and "Int32&" both match
-				// the "Int32" row. In box direction a runtime name like "Int32" never equals an IL
-				// name, so only IL spellings such as "int32" can match.
-				if(array_box[posicion,sentido].Equals(Formateador.SinCorchetes(tipo.Name))){					
+				// the "Int32" row. Both directions look up the runtime name, in column 1.
+				if(array_box[posicion,1].Equals(Formateador.SinCorchetes(tipo.Name))){					
 					if(sentido==0){					
                         this.Write("  box [mscorlib]System."+array_box[posicion,puesto_tipo_conocido]);
 					}// fin sentido==0
@@ -436,9 +444,9 @@ namespace Utilidades
                 // ToString gives the full name, for example "System.Int32".
                 this.WriteLine("box [mscorlib]"+tipo.ToString());
 			}
-			// Every enum is boxed as Int32, whatever its actual underlying type.
+			// An enum is boxed as its underlying type.
 			if(tipo.IsEnum){
-				this.WriteLine("box [mscorlib]System.Int32");
+				this.WriteLine("box [mscorlib]"+Enum.GetUnderlyingType(tipo).ToString());
 			}
 		}
 		public void UnBoxPrimitiveEnum(System.Type tipo){
@@ -448,7 +456,7 @@ namespace Utilidades
 				this.WriteLine("unbox.any [mscorlib]"+tipo.ToString());
 			}
 			if(tipo.IsEnum){
-				this.WriteLine("unbox.any [mscorlib]System.Int32");
+				this.WriteLine("unbox.any [mscorlib]"+Enum.GetUnderlyingType(tipo).ToString());
 			}
 		}
 	} //fin class escritor

@@ -22,8 +22,7 @@ using Interfaces;
 
 		/// <summary>
 		/// Reading to the end is what fires the validation callbacks; the loop body is empty on
-		/// purpose. Exceptions are only printed, so a malformed file is judged by the Success flag
-		/// alone.
+		/// purpose. An exception, such as a malformed file's, marks the document invalid too.
 		/// </summary>
 		void Validate()
 		{
@@ -37,10 +36,12 @@ using Interfaces;
 			}
 			catch (XmlException e)
 			{
+				Success = false;
 				Console.WriteLine("XmlException: " + e.ToString());
 			}
 			catch (Exception e)
 			{
+				Success = false;
 				Console.WriteLine("Exception: " + e.ToString());
 			}
 		}
@@ -95,6 +96,8 @@ using Interfaces;
 		
 			// Validate against the schema
 			settings.ValidationType = ValidationType.Schema;
+			// Warnings, such as the one for a namespace with no schema, are reported too
+			settings.ValidationFlags |= XmlSchemaValidationFlags.ReportValidationWarnings;
 
 			// Register callback function
 			settings.ValidationEventHandler += new ValidationEventHandler(ValidationEventHandle);
@@ -104,6 +107,7 @@ using Interfaces;
 
 			// Validate the data     
 			Validate();
+			myXmlReader.Close();
 			// Any warning or error reported by the handler blocks loading, including the warning
 			// raised when no schema matches.
 			if(Success==false) 
