@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -23,6 +24,38 @@ namespace Tests
 		private static T Field<T>(FTPNET form, string name)
 		{
 			return (T)typeof(FTPNET).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+		}
+
+		private static void Call(FTPNET form, string name, params object[] args)
+		{
+			typeof(FTPNET).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
+		}
+
+		/// <summary>
+		/// Runs the call, closing each dialog that it opens; returns how many it closed.
+		/// </summary>
+		private static int Dismissing(FTPNET form, Action call)
+		{
+			int closed = 0;
+			Timer timer = new Timer { Interval = 100 };
+			timer.Tick += (sender, e) =>
+			{
+				foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f != form).ToArray())
+				{
+					dialog.Close();
+					closed++;
+				}
+			};
+			timer.Start();
+			try
+			{
+				call();
+			}
+			finally
+			{
+				timer.Stop();
+			}
+			return closed;
 		}
 
 		private static void PumpUntil(Func<bool> done)
@@ -126,11 +159,58 @@ namespace Tests
 				Assert.Equal(content, File.ReadAllBytes(uploaded));
 				Assert.Equal(File.ReadAllText("ftproot/FTP/Test/sample.txt"), File.ReadAllText(target));
 				Assert.Equal("missing.txt", lvFailures.Items.Cast<ListViewItem>().Single().Text);
+
+				// A refresh whose listing fails shows the error and leaves the list as it was.
+				Field<ListView>(form, "lvRemote").Tag = "/Missing";
+				Assert.Equal(1, Dismissing(form, form.UpdateRemoteList));
 				typeof(FTPNET).GetMethod("Disconnect", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
 				File.Delete(uploaded);
 				File.Delete(source);
 				File.Delete(target);
 			}
+		}
+
+		[Fact]
+		public void LocalEditsAndDropsThatCannotBeDoneLeaveTheListWhole()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "ftpnet-" + Guid.NewGuid());
+			Directory.CreateDirectory(Path.Combine(folder, "a"));
+			Directory.CreateDirectory(Path.Combine(folder, "b"));
+			File.WriteAllText(Path.Combine(folder, "b", "kept.txt"), "kept");
+			using (FTPNET form = new FTPNET())
+			{
+				form.Show();
+				// The timing button waits for a connection.
+				Field<Button>(form, "button1").PerformClick();
+
+				ListView lvLocal = Field<ListView>(form, "lvLocal");
+				lvLocal.Tag = folder;
+				form.UpdateLocalList();
+				Func<string, int> row = name => lvLocal.Items.Cast<ListViewItem>().Single(i => i.Text == name).Index;
+
+				// A rename left unchanged, then one onto a folder that exists.
+				Call(form, "lvLocal_AfterLabelEdit", lvLocal, new LabelEditEventArgs(row("a"), null));
+				Assert.Equal(1, Dismissing(form, () => Call(form, "lvLocal_AfterLabelEdit", lvLocal, new LabelEditEventArgs(row("a"), "b"))));
+				SortedList cache = (SortedList)Field<Hashtable>(form, "localDirs")[folder];
+				Assert.Equal("a", ((FTPItem)cache["a"]).name);
+				Assert.True(Directory.Exists(Path.Combine(folder, "a")));
+
+				// A new folder left unnamed, then one named as a folder that exists.
+				foreach (string label in new string[] { null, "b" })
+				{
+					ListViewItem placeholder = lvLocal.Items.Add("New Directory", 0);
+					placeholder.Tag = "FTPNET_CreateDir";
+					Assert.Equal(label == null ? 0 : 1, Dismissing(form, () => Call(form, "lvLocal_AfterLabelEdit", lvLocal, new LabelEditEventArgs(placeholder.Index, label))));
+					Assert.DoesNotContain(lvLocal.Items.Cast<ListViewItem>(), i => i.Text == "New Directory");
+				}
+
+				// A local folder dropped back onto the local list queues nothing.
+				FTPItem dragged = (FTPItem)cache["a"];
+				dragged.direction = FTPDirection.Up;
+				Assert.Equal(0, Dismissing(form, () => Call(form, "lvLocal_DragDrop", lvLocal, new DragEventArgs(new DataObject(new FTPItem[] { dragged }), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move))));
+				Assert.Empty(Field<ListView>(form, "lvQueue").Items);
+			}
+			Directory.Delete(folder, true);
 		}
 	}
 }

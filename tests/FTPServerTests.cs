@@ -109,6 +109,7 @@ namespace Tests
 			using (FtpSession ftp = LoggedIn())
 			{
 				Assert.StartsWith("257", ftp.Send("MKD ServerTest"));
+				Assert.StartsWith("521", ftp.Send("MKD ServerTest"));
 				TcpClient data = ftp.Passive();
 				Assert.StartsWith("150", ftp.Send("LIST"));
 				Assert.Contains(" ServerTest\r\n", Encoding.ASCII.GetString(ReadAll(data)));

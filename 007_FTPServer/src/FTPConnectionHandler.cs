@@ -395,6 +395,7 @@ namespace FTP.Server
 					psDirectory = moLoggedInUser.HomeDirectory + psDirectory;
 					// Check Directory Traversal Vuln
 					if (!AllowAccessToDirectory(psDirectory)) return false;
+					if (Directory.Exists(psDirectory.Replace("/", "\\"))) return false;
 					Directory.CreateDirectory(psDirectory.Replace("/", "\\"));
 					return true;
 				}
@@ -403,6 +404,7 @@ namespace FTP.Server
 					string directory = CurrentDirectory + "/" + psDirectory;
 					// Check Directory Traversal Vuln
 					if (!AllowAccessToDirectory(directory)) return false;
+					if (Directory.Exists(directory.Replace("/", "\\"))) return false;
 					Directory.CreateDirectory(directory.Replace("/", "\\"));
 					return true;
 				}

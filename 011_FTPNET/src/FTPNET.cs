@@ -664,6 +664,7 @@ namespace FTP.NET
 			// 
 			this.button1.Location = new System.Drawing.Point(682, 13);
 			this.button1.Name = "button1";
+			this.button1.Enabled = false;
 			this.button1.Size = new System.Drawing.Size(75, 23);
 			this.button1.TabIndex = 7;
 			this.button1.Text = "button1";
@@ -742,6 +743,10 @@ namespace FTP.NET
 			Application.DoEvents();
 
 			sysType = "";
+
+			// A connection still open is closed, with its queue, before the new one is made.
+			if (this.ftp != null)
+				this.Disconnect();
 		
 			// On failure CreateFTPItem has already shown the error, reset the cursor and cleared
 			// ftp.
@@ -750,7 +755,7 @@ namespace FTP.NET
 			else
 			{
 				// Toolbar button 3 is Disconnect, because index 2 is a separator.
-				this.tbCommands.Buttons[3].Enabled = this.miDisconnect.Enabled = this.miChangeRemoteDir.Enabled = true;
+				this.tbCommands.Buttons[3].Enabled = this.miDisconnect.Enabled = this.miChangeRemoteDir.Enabled = this.button1.Enabled = true;
 				this.sysType = this.ftp.System();
 
 				if (this.remotePath != "") 
@@ -827,6 +832,7 @@ namespace FTP.NET
 			this.ftp = null;
 			this.queue.KillAll();
 			this.tbCommands.Buttons[3].Enabled = false;
+			this.button1.Enabled = false;
 			this.remoteDirs.Clear();
 			this.lvRemote.Items.Clear();
 			this.miChangeRemoteDir.Enabled = false;
@@ -1358,7 +1364,15 @@ namespace FTP.NET
 			
 			if (ftpItem.dir)
 			{
-				this.populateLocalDirs(ftpItem.localPath);
+				try
+				{
+					this.populateLocalDirs(ftpItem.localPath);
+				}
+				catch (UnauthorizedAccessException)
+				{
+					MessageBox.Show(this,"Error while trying to read directory '" + ftpItem.name + "'.\nAccess Denied.","Error!",MessageBoxButtons.OK,MessageBoxIcon.Error);
+					return;
+				}
 				this.PopulateList(ftpItem.localPath, this.lvLocal);
 			}
 			else 
@@ -1391,8 +1405,8 @@ namespace FTP.NET
 				// Same reason as for the local list: the remote cache keeps the first listing
 				// unless the key is removed.
 				this.remoteDirs.Remove(this.lvRemote.Tag);
-				this.PopulateRemoteDirs(this.lvRemote.Tag.ToString());
-				this.PopulateList(this.lvRemote.Tag.ToString(),this.lvRemote);
+				if (this.PopulateRemoteDirs(this.lvRemote.Tag.ToString()))
+					this.PopulateList(this.lvRemote.Tag.ToString(),this.lvRemote);
 			}
 			else 
 			{
@@ -1627,7 +1641,7 @@ namespace FTP.NET
 			for (int i=0; i<Items.Length; i++)
 			{
 				FTPItem item = Items[i];
-				if (item.dir) 
+				if (item != null && item.dir && item.direction == FTPDirection.Down) 
 				{
 					this.AddDirectoryToQueue(item,FTPDirection.Down,lvLocal.Tag.ToString());
 				}
@@ -1727,6 +1741,13 @@ namespace FTP.NET
 			// The edit is always cancelled. On success the list is rebuilt from disk or server,
 			// and on failure the row keeps its old text or is removed.
 			e.CancelEdit = true;
+
+			// An edit left with Escape or unchanged has no label: a new folder's row goes away.
+			if (e.Label == null)
+			{
+				if (lvi.Tag != null) lvi.Remove();
+				return;
+			}
 				
 			// Rows built by PopulateList have no Tag, so a null Tag means a rename.
 			if (lvi.Tag != null) 
@@ -1735,6 +1756,9 @@ namespace FTP.NET
 				{
 					try
 					{
+						// CreateDirectory does not fail for a folder that exists, so that is told here
+						if (Directory.Exists(this.lvLocal.Tag.ToString() + @"\" + e.Label))
+							throw new IOException("A directory with that name already exists.");
 						Directory.CreateDirectory(this.lvLocal.Tag.ToString() + @"\" + e.Label);
 					}
 					catch(Exception ex)
@@ -1765,14 +1789,7 @@ namespace FTP.NET
 			}
 			else 
 			{ 
-				// Rename
-				SortedList Dirs = (SortedList) this.localDirs[this.lvLocal.Tag.ToString()];
-				FTPItem item = ((FTPItem)Dirs[lvi.SubItems[0].Text]);
-				item.name = e.Label;
-				item.localPath = this.lvLocal.Tag.ToString() + @"\" + e.Label;
-				Dirs.Remove(lvi.SubItems[0].Text);
-				Dirs.Add(e.Label,item);
-				
+				// Rename: as for the remote list, the cache changes only once the move has not thrown
 				try 
 				{
 					Directory.Move(this.lvLocal.Tag.ToString() + @"\" + lvi.SubItems[0].Text, this.lvLocal.Tag.ToString() + @"\" + e.Label);			
@@ -1788,6 +1805,12 @@ namespace FTP.NET
 					
 					return;
 				}
+				SortedList Dirs = (SortedList) this.localDirs[this.lvLocal.Tag.ToString()];
+				FTPItem item = ((FTPItem)Dirs[lvi.SubItems[0].Text]);
+				item.name = e.Label;
+				item.localPath = this.lvLocal.Tag.ToString() + @"\" + e.Label;
+				Dirs.Remove(lvi.SubItems[0].Text);
+				Dirs.Add(e.Label,item);
 				this.UpdateLocalList();
 			}
 		}
@@ -1798,6 +1821,12 @@ namespace FTP.NET
 
 			e.CancelEdit = true;
 			lvRemote.LabelEdit = false;
+
+			if (e.Label == null)
+			{
+				if (lvi.Tag != null) lvi.Remove();
+				return;
+			}
 
 
 			if (lvi.Tag != null) 
@@ -1940,7 +1969,8 @@ namespace FTP.NET
 			this.SetupPanels((int)nudThreads.Value);
 
 			// Each change is saved to the registry key that Form1_Load reads.
-			Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software/FTP.NET").SetValue("MaxThreads",(int)nudThreads.Value);
+			using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software/FTP.NET"))
+				key.SetValue("MaxThreads",(int)nudThreads.Value);
 			this.pnlTransferringItems.Invalidate();
 		}
 
@@ -1999,7 +2029,7 @@ namespace FTP.NET
 						}
 						catch(Exception ex) 
 						{
-							if (ex.Message.ToLower().IndexOf("already")>-1) 
+							if (ex.Message.ToLower().IndexOf("denied")>-1) 
 								MessageBox.Show(this,"Could not delete. Access denied.","Error!",MessageBoxButtons.OK,MessageBoxIcon.Error);
 							else if (ex.Message.ToLower().IndexOf("empty")>-1) 
 								MessageBox.Show(this,"The directory is not empty. Could not delete.","Error!",MessageBoxButtons.OK,MessageBoxIcon.Error);
@@ -2080,8 +2110,8 @@ namespace FTP.NET
 				// One pair of lines, dark then light, is drawn between each two panels, so there
 				// is one pair fewer than the thread count. The lines fall in the 2 px gap at
 				// i*70-2 and i*70-1.
-				e.Graphics.DrawLine(new Pen(Color.FromKnownColor(KnownColor.ControlDarkDark)), 5, (i * PROGRESS_PANEL_HEIGHT) - 2, 185, (i * PROGRESS_PANEL_HEIGHT) -2);
-				e.Graphics.DrawLine(new Pen(Color.FromKnownColor(KnownColor.ControlLightLight)), 5, (i * PROGRESS_PANEL_HEIGHT) -1, 185, (i * PROGRESS_PANEL_HEIGHT) - 1);
+				e.Graphics.DrawLine(SystemPens.ControlDarkDark, 5, (i * PROGRESS_PANEL_HEIGHT) - 2, 185, (i * PROGRESS_PANEL_HEIGHT) -2);
+				e.Graphics.DrawLine(SystemPens.ControlLightLight, 5, (i * PROGRESS_PANEL_HEIGHT) -1, 185, (i * PROGRESS_PANEL_HEIGHT) - 1);
 			}
 
 		}
@@ -2229,8 +2259,8 @@ namespace FTP.NET
 			thisItem.time = "";
 			thisItem.user = "demo_user";
 			thisItem.password = "<PASSWORD>";
-			// The status callback comes from the queue, so this runs only after a connection has
-			// created one.
+			// The status callback comes from the queue, so the button is enabled only while a
+			// connection, and with it a queue, exists.
 			thisItem.delegateUpdateStatus = new UpdateStatus(this.queue.UpdateStatus);
 
 			DateTime inicio = DateTime.Now;
