@@ -36,14 +36,15 @@ namespace Tests
 		/// </summary>
 		private static int Dismissing(FTPNET form, Action call)
 		{
-			int closed = 0;
+			HashSet<Form> closed = new HashSet<Form>();
 			Timer timer = new Timer { Interval = 100 };
 			timer.Tick += (sender, e) =>
 			{
 				foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f != form).ToArray())
 				{
+					// A closed dialog may still be listed at the next tick; it counts once.
 					dialog.Close();
-					closed++;
+					closed.Add(dialog);
 				}
 			};
 			timer.Start();
@@ -55,7 +56,7 @@ namespace Tests
 			{
 				timer.Stop();
 			}
-			return closed;
+			return closed.Count;
 		}
 
 		private static void PumpUntil(Func<bool> done)
