@@ -1,4 +1,4 @@
-// Stand-in for the access-control application that the data-flow advice (004) is woven into:
+// Stand-in for the access-control application that the data-flow advice (AccessControlAspectDataFlow) is woven into:
 // an application with a security level that writes and reads its data with a BinaryFormatter.
 using System;
 using System.IO;
