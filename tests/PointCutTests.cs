@@ -136,7 +136,7 @@ namespace Tests
 			dynamicPoint.AddAdvice(dynamicAdvice);
 			dynamicPoint.AddAdvice(staticAdvice);
 			MethodCall mixedPoint = new MethodCall(new ArrayList { "after" }, "*", "NS", "C", "M", "*");
-			mixedPoint.dfffetAdviceList(new ArrayList { staticAdvice, dynamicAdvice, both });
+			mixedPoint.SetAdviceList(new ArrayList { staticAdvice, dynamicAdvice, both });
 			PointCutDefinitions definitions = new PointCutDefinitions();
 			definitions.AddJoinPoint(dynamicPoint);
 			definitions.AddJoinPoint(mixedPoint);

@@ -94,7 +94,7 @@ namespace PointCut
         /// Replaces the advice list with the given one as is. A null list leaves typeOfInjection
         /// DYNAMIC, an empty list leaves it UNSETED.
         /// </summary>
-        public void dfffetAdviceList(ArrayList adviceList)
+        public void SetAdviceList(ArrayList adviceList)
         {
             this.adviceList = adviceList;
 

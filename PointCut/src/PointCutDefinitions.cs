@@ -67,13 +67,11 @@ namespace PointCut{
 		public ArrayList GetAdviceList(string ns, string cl, string member, string jptype, Interfaces.Time time,
 														TypeOfInjection type){
 			ArrayList adviceList = new ArrayList();
-				JoinPoint jp;
 			// The same advice held by two matching join points is added twice.
-			foreach( JoinPoint j in this.joinPointList ){
-				jp = (JoinPoint)j;
+			foreach( JoinPoint jp in this.joinPointList ){
 				if( jp.ToBeInjected(ns, cl, member, jptype, time) ){
 					foreach(Advice advice in jp.GetAdviceList ()){
-						if(((Advice)advice).GetTypeOfInjection() == type || ((Advice)advice).GetTypeOfInjection() == TypeOfInjection.STATIC_DYNAMIC)
+						if(advice.GetTypeOfInjection() == type || advice.GetTypeOfInjection() == TypeOfInjection.STATIC_DYNAMIC)
 							adviceList.Add(advice);
 					}//internal for
 				}
