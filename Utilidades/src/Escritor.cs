@@ -47,7 +47,6 @@ namespace Utilidades
 		/// </summary>
 		public Escritor(donde_escribo opcion,string nombre_fichero){
 			this.escribe_en=opcion;
-			System.IO.FileInfo f= new System.IO.FileInfo(nombre_fichero);
 			sw = new StreamWriter(nombre_fichero,false,System.Text.Encoding.Unicode);
 		}
 		public void Write(string cadena){
@@ -399,7 +398,6 @@ namespace Utilidades
 			if(sentido==1){
 					puesto_tipo_conocido=0;
 			}
-			int posiciones= tipo.Name.IndexOf("&"); 
 			for (int posicion = 0; posicion <array_box.GetLength(0) && !hecho_box ; posicion++) {
 				// The name is cut at the first '[' or '&', so "Int32[]" and "Int32&" both match
 				// the "Int32" row. Both directions look up the runtime name, in column 1.
