@@ -156,7 +156,9 @@ namespace Tests
 
 				string uploaded = "ftproot/FTP/Test/queued-upload.bin";
 				ListView lvFailures = Field<ListView>(form, "lvFailures");
-				PumpUntil(() => lvFailures.Items.Count > 0 && File.Exists(target) && new FileInfo(target).Length > 0 && File.Exists(uploaded) && new FileInfo(uploaded).Length == content.Length);
+				// The transfers' threads end once their last list refresh has run.
+				ArrayList running = (ArrayList)typeof(FTPQueue).GetField("running", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(queue);
+				PumpUntil(() => lvFailures.Items.Count > 0 && running.Cast<System.Threading.Thread>().All(t => !t.IsAlive));
 				Assert.Equal(content, File.ReadAllBytes(uploaded));
 				Assert.Equal(File.ReadAllText("ftproot/FTP/Test/sample.txt"), File.ReadAllText(target));
 				Assert.Equal("missing.txt", lvFailures.Items.Cast<ListViewItem>().Single().Text);
