@@ -20,11 +20,11 @@ namespace FTP.Server
 		public static readonly log4net.ILog moLogger = log4net.LogManager.GetLogger(typeof(FTPConnectionHandler));
 
 
-		private static int miMassivePort = 3500;
+		private static int miPassivePort = 3500;
 
 		private string msClientIP;
 		private int miClientPort;
-		private string moFtpType;
+		private string msFtpType;
 		private string msCurrentDirectory = "";
 		private TcpListener moPassiveSocket;
 
@@ -57,7 +57,7 @@ namespace FTP.Server
 
 				if (moLoggedInUser != null)
 				{
-          directory = directory.Replace(moLoggedInUser.HomeDirectory, "");
+					directory = directory.Replace(moLoggedInUser.HomeDirectory, "");
 				}
 
 				if ((directory.Length == 0) || (directory.Substring(0, 1) != "/"))
@@ -154,14 +154,14 @@ namespace FTP.Server
 			{
 				WriteControl("220 " + Dns.GetHostName() + " SimpleFTP Server ready.");
 
-				int giMaxRetries = 3;
+				int liMaxRetries = 3;
 
-				while (giMaxRetries > 0 && !UserLoginAndAuthentication())
+				while (liMaxRetries > 0 && !UserLoginAndAuthentication())
 				{
-					giMaxRetries--;
+					liMaxRetries--;
 				}
 
-				if (giMaxRetries <= 0)
+				if (liMaxRetries <= 0)
 				{
 					QuitAndKillThread(false); // Kill the Thread
 					return;
@@ -214,10 +214,10 @@ namespace FTP.Server
 					// Set Transfer Type A = ASCII SAID DEFAULT / I = BINARY
 					else if (commandValue.ToUpper().Equals("TYPE"))
 					{
-						if (command.IndexOf("A") > 0) moFtpType = ASCII;
-						else if (command.IndexOf("B") > 0) moFtpType = BINARI;
-						else if (command.IndexOf("I") > 0) moFtpType = BINARI;
-						else moFtpType = BINARI;
+						if (command.IndexOf("A") > 0) msFtpType = ASCII;
+						else if (command.IndexOf("B") > 0) msFtpType = BINARI;
+						else if (command.IndexOf("I") > 0) msFtpType = BINARI;
+						else msFtpType = BINARI;
 						WriteControl("200 Type set to " + GetDataType());
 					}
 					// List Current Directory (ALL SUB-DIRS)
@@ -243,7 +243,7 @@ namespace FTP.Server
 							try
 							{
 								// The port wraps back to 3501 past the highest one
-								int liPort = 3501 + (Interlocked.Increment(ref miMassivePort) - 3501) % (IPEndPoint.MaxPort - 3500);
+								int liPort = 3501 + (Interlocked.Increment(ref miPassivePort) - 3501) % (IPEndPoint.MaxPort - 3500);
 								if (moPassiveSocket != null) moPassiveSocket.Stop();
 								moPassiveSocket = new TcpListener(((IPEndPoint)moClient.Client.LocalEndPoint).Address, liPort);
 								mbPassive = true;
@@ -252,9 +252,9 @@ namespace FTP.Server
 							}
 							catch (Exception e)
 							{
-								if (moLogger.IsWarnEnabled) moLogger.Warn("Could not attach mbPassive socket to port \"" + miMassivePort + "\"", e);
+								if (moLogger.IsWarnEnabled) moLogger.Warn("Could not attach passive socket to port \"" + miPassivePort + "\"", e);
 								changedPort = false;
-								Interlocked.Increment(ref miMassivePort);
+								Interlocked.Increment(ref miPassivePort);
 							}
 						}
 						//Write Connection String Specifics to client
@@ -294,13 +294,13 @@ namespace FTP.Server
 					// File were the file you want to retreive must be specified in params
 					else if (commandValue.ToUpper().Equals("RETR"))
 					{
-						if (RetrieveFile(commandParam, moFtpType))WriteControl("226 Transfer completed.");
+						if (RetrieveFile(commandParam, msFtpType))WriteControl("226 Transfer completed.");
 						else WriteControl("550 No such file or directory");
 					}
 					// STOR (Retreives and writes non-existant file File were the file you want to retreive must be specified in params)
 					else if (commandValue.ToUpper().Equals("STOR"))
 					{
-						if (UploadFile(commandParam, moFtpType)) WriteControl("226 Transfer completed.");
+						if (UploadFile(commandParam, msFtpType)) WriteControl("226 Transfer completed.");
 						else WriteControl("550 No such directory");
 					}
 					// Allows files to be deleted on ftp server (file must be specified in params
@@ -325,15 +325,14 @@ namespace FTP.Server
 					{
 						WriteControl(Site(commandParam));
 					}
-          else
-          {
-            // We didn't find the command.. Write SysNotImplemented
-            String tmpcmd = (command.IndexOf(" ") >= 0) ? command.Substring(0, command.IndexOf(" ")) : command;
-            WriteControl("502 " + commandValue + " not implemented.");
-            if (moLogger.IsInfoEnabled) moLogger.Info("502 command not implemented: " + commandValue);
-          }
+					else
+					{
+						// We didn't find the command.. Write SysNotImplemented
+						WriteControl("502 " + commandValue + " not implemented.");
+						if (moLogger.IsInfoEnabled) moLogger.Info("502 command not implemented: " + commandValue);
+					}
 
-          try
+					try
 					{
 						command = ReadControl();		// Read in client response
 						if (command == null) command = "";
@@ -477,11 +476,11 @@ namespace FTP.Server
 			}
 		}
 
-		private bool UploadFile(string psFile, string poFtpType)
+		private bool UploadFile(string psFile, string psFtpType)
 		{
 			msLastFile = null;
-			Socket moDataSocket = GetClientConnection();
-			BinaryWriter moDataStream = null;
+			Socket loDataSocket = GetClientConnection();
+			BinaryWriter loDataStream = null;
 			try
 			{
 				psFile = (psFile.StartsWith("/") ? moLoggedInUser.HomeDirectory : CurrentDirectory + "/") + psFile;
@@ -491,29 +490,29 @@ namespace FTP.Server
 
 				psFile = psFile.Replace("/", "\\");
 
-				moDataStream = new BinaryWriter(new StreamWriter(psFile, false).BaseStream);
+				loDataStream = new BinaryWriter(new StreamWriter(psFile, false).BaseStream);
 
 				byte[] buffer = new byte[32 * 1024];
 
 				//Read from the source file and write to the destination file.  Loop
 				//while there is something in file.  READ 'TIL THERE'S NOTHING!
 				int i;
-				while ((i = moDataSocket.Receive(buffer)) > 0)
+				while ((i = loDataSocket.Receive(buffer)) > 0)
 				{
-					if (poFtpType == BINARI)
+					if (psFtpType == BINARI)
 					{
-						moDataStream.Write(buffer, 0 ,i);
+						loDataStream.Write(buffer, 0 ,i);
 					}
 					else
 					{
-						moDataStream.Write(System.Text.Encoding.ASCII.GetChars(buffer, 0, i));
+						loDataStream.Write(System.Text.Encoding.ASCII.GetChars(buffer, 0, i));
 					}
 				}
 
 				//Close all the streams (use destination file flushing streams valid)
-				moDataStream.Close();
-				moDataSocket.Shutdown(SocketShutdown.Both);
-				moDataSocket.Close();
+				loDataStream.Close();
+				loDataSocket.Shutdown(SocketShutdown.Both);
+				loDataSocket.Close();
 				msLastFile = psFile;
 				return true;
 			}
@@ -526,8 +525,8 @@ namespace FTP.Server
 			{
 				try
 				{
-					if (moDataStream != null) moDataStream.Close();
-					moDataSocket.Close();
+					if (loDataStream != null) loDataStream.Close();
+					loDataSocket.Close();
 				}
 				catch
 				{
@@ -535,51 +534,51 @@ namespace FTP.Server
 			}
 		}
 
-		private bool RetrieveFile(string psFile, string poFtpType)
+		private bool RetrieveFile(string psFile, string psFtpType)
 		{
 			msLastFile = null;
-			Socket moDataSocket = GetClientConnection();
-			BinaryReader moDataStream = null;
+			Socket loDataSocket = GetClientConnection();
+			BinaryReader loDataStream = null;
 			try
 			{
-				string Path;
+				string lsPath;
 				if (psFile.StartsWith("/"))
 				{
-					Path = (moLoggedInUser.HomeDirectory + psFile).Replace('/', '\\');
+					lsPath = (moLoggedInUser.HomeDirectory + psFile).Replace('/', '\\');
 				}
 				else
 				{
 					if (CurrentDirectory[CurrentDirectory.Length - 1] == '/')
-						Path = CurrentDirectory.Replace('/', '\\') + psFile;
+						lsPath = CurrentDirectory.Replace('/', '\\') + psFile;
 					else
-						Path = CurrentDirectory.Replace('/', '\\') + '\\' + psFile;
+						lsPath = CurrentDirectory.Replace('/', '\\') + '\\' + psFile;
 				}
 				// Check Directory Traversal Vuln
-				if (!AllowAccessToDirectory(Path))
+				if (!AllowAccessToDirectory(lsPath))
 				{
 					return false;
 				}
-				if (File.Exists(Path))
+				if (File.Exists(lsPath))
 				{
 					//Create a BinaryReader to read from the source file.
-					moDataStream = new BinaryReader(new StreamReader(Path).BaseStream);
+					loDataStream = new BinaryReader(new StreamReader(lsPath).BaseStream);
 
 					byte[] buffer = new byte[32 * 1024];
 
 					int i;
-					while ((i = moDataStream.Read(buffer, 0, 16 * 1024)) > 0)
+					while ((i = loDataStream.Read(buffer, 0, 16 * 1024)) > 0)
 					{
-						moDataSocket.Send(buffer, i, SocketFlags.None);
+						loDataSocket.Send(buffer, i, SocketFlags.None);
 					}
 
 					//Close all the streams (use read file for local drive - i.e no network path)
-					moDataStream.Close();
-					moDataSocket.Shutdown(SocketShutdown.Both);
-					moDataSocket.Close();
-					msLastFile = Path;
+					loDataStream.Close();
+					loDataSocket.Shutdown(SocketShutdown.Both);
+					loDataSocket.Close();
+					msLastFile = lsPath;
 					return true;
 				}
-				moDataSocket.Close();
+				loDataSocket.Close();
 				return false;
 			}
 			catch (Exception e)
@@ -591,8 +590,8 @@ namespace FTP.Server
 			{
 				try
 				{
-					if (moDataStream != null) moDataStream.Close();
-					moDataSocket.Close();
+					if (loDataStream != null) loDataStream.Close();
+					loDataSocket.Close();
 				}
 				catch
 				{
@@ -714,22 +713,22 @@ namespace FTP.Server
 			Socket send = GetClientConnection();
 
 			// List the SubDirs
-			DirectoryInfo[] ssubDir = di.GetDirectories();
-			for (int i = 0; i < ssubDir.Length; i++)
+			DirectoryInfo[] subDirs = di.GetDirectories();
+			for (int i = 0; i < subDirs.Length; i++)
 			{
-				DirectoryInfo sdir = ssubDir[i];
-				DateTime lastModified = Convert.ToDateTime(sdir.CreationTime.ToString());
+				DirectoryInfo sdir = subDirs[i];
+				DateTime lastModified = sdir.CreationTime;
 				string date = lastModified.ToString("MMM dd HH:mm");
 				string filename = sdir.Name;
 				send.Send(Encoding.Default.GetBytes("drwxrwxrwx 1 user group 0 " + date + " " + filename + "\r\n"));
 			}
 
-			FileInfo[] ssfiles = di.GetFiles();
-			for (int i = 0; i < ssfiles.Length; i++)
+			FileInfo[] files = di.GetFiles();
+			for (int i = 0; i < files.Length; i++)
 			{
-				FileInfo sf = ssfiles[i];
+				FileInfo sf = files[i];
 
-				DateTime lastModified = Convert.ToDateTime(sf.CreationTime.ToString());
+				DateTime lastModified = sf.CreationTime;
 				string date = lastModified.ToString("MMM dd HH:mm");
 				string size = sf.Length.ToString();
 				string name = sf.Name;
@@ -816,8 +815,8 @@ namespace FTP.Server
 
 		private string GetDataType()
 		{
-			if (moFtpType == ASCII) return "ASCII";
-			else if (moFtpType == BINARI) return "BINARY";
+			if (msFtpType == ASCII) return "ASCII";
+			else if (msFtpType == BINARI) return "BINARY";
 			else return "BINARY";
 		}
 
@@ -886,11 +885,11 @@ namespace FTP.Server
 		protected string PortParseIP(string psIn)
 		{
 			string lsRet = "";
-			int piDots = 0;
+			int liDots = 0;
 			for (int i = 0; i < psIn.Length; i++)
 			{
-				if (psIn[i] == '.') piDots++;
-				if (piDots == 4) return lsRet;
+				if (psIn[i] == '.') liDots++;
+				if (liDots == 4) return lsRet;
 				lsRet += psIn[i];
 			}
 			return lsRet;
@@ -899,11 +898,11 @@ namespace FTP.Server
 		protected int PortParsePort(string psIn)
 		{
 			string lsBinNumber = "";
-			int piDots = 0;
+			int liDots = 0;
 			for (int i = 0; i < psIn.Length; i++)
 			{
-				if (psIn[i] == '.') piDots++;
-				if (piDots >= 4) lsBinNumber += psIn[i];
+				if (psIn[i] == '.') liDots++;
+				if (liDots >= 4) lsBinNumber += psIn[i];
 			}
 			lsBinNumber = lsBinNumber.Substring(1, lsBinNumber.Length - 1);
 			string firstPart = Convert.ToString(Int32.Parse(lsBinNumber.Substring(0, lsBinNumber.IndexOf("."))), 2);
@@ -947,7 +946,7 @@ namespace FTP.Server
 				{
 					if (moLogger.IsDebugEnabled) moLogger.Debug(moLoggedInUser.Login + " : " + s);
 				}
-				s = s + ((char)13).ToString() + ((char)10).ToString();
+				s = s + "\r\n";
 				if (moClient.GetStream().CanWrite)
 				{
 					moClient.GetStream().Write(

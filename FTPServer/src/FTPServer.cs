@@ -49,14 +49,14 @@ namespace FTP.Server
             foreach (XmlNode node in doc.SelectNodes("/simpleftp/server"))
             {
                 miPort = Convert.ToInt32(node.SelectSingleNode("port").InnerText);
-                string rcsBindIp = node.SelectSingleNode("bindIp").InnerText;
-                if (rcsBindIp.Equals("*"))
+                string lsBindIp = node.SelectSingleNode("bindIp").InnerText;
+                if (lsBindIp.Equals("*"))
                 {
-                    this.moBindAddress = new IPAddress(new byte[4] { 0, 0, 0, 0 });
+                    this.moBindAddress = IPAddress.Any;
                 }
                 else
                 {
-                    moBindAddress = IPAddress.Parse(rcsBindIp);
+                    moBindAddress = IPAddress.Parse(lsBindIp);
                 }
                 miMaxConnections = Convert.ToInt32(node.SelectSingleNode("maxConnections").InnerText);
             }

@@ -32,7 +32,6 @@ namespace FTP.Server
             rfa.MaxSizeRollBackups = 1;
             rfa.MaximumFileSize = "1024KB";
             rfa.StaticLogFileName = true;
-            rfa.AppendToFile = true;
             rfa.ActivateOptions();
             
             log4net.Config.BasicConfigurator.Configure(rfa);

@@ -53,10 +53,10 @@ namespace FTP.Server
 		public static User Authenticate( string psLogin, string psPassword )
 		{
 			// Load users from file.
-		    string lcUsersFile = Utility.ApplicationPath + "/users.xml";
+		    string lsUsersFile = Utility.ApplicationPath + "/users.xml";
             XmlDocument loUsersXml = new XmlDocument();
             loUsersXml.XmlResolver = null;
-		    loUsersXml.Load(lcUsersFile);
+		    loUsersXml.Load(lsUsersFile);
 		
 			// Iterate.
 		    foreach (XmlNode loUserNode in loUsersXml.SelectNodes("/simpleftp/ftpusers/user"))

@@ -87,7 +87,7 @@ namespace FTP.Server
                 }
                 else
                 {
-                    throw new ArgumentException("Unknown hash moFtpType, expected md5, sha1", "Type");   
+                    throw new ArgumentException("Unknown hash type, expected md5, sha1", "Type");   
                 }
 
                 StringBuilder loSb = new StringBuilder();
@@ -216,7 +216,7 @@ namespace FTP.Server
 
             ExecuteResult loResults = Utility.ExecuteProcess(lsInstallUtilExe, lsCmdArgs);
            
-            if (loResults.ResultCode != (int) 0)
+            if (loResults.ResultCode != 0)
             {
                 if (pbInstall)
                     loReturn = "ERROR Installing:\n";
@@ -225,7 +225,7 @@ namespace FTP.Server
 
                 for (int i = 4; i < loResults.Lines.Count; i++)
                 {
-                    loReturn += ((String)loResults.Lines[i]) + "\n";
+                    loReturn += loResults.Lines[i] + "\n";
                 } 
             }
             
