@@ -3,7 +3,6 @@ using AccessControl;
 
 namespace AccessControl.Aspect.DataFlow
 {
-	using System;
 	using Node;
 	using Interfaces;
 	using System.Reflection;

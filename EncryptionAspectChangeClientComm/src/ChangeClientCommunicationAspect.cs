@@ -49,14 +49,14 @@ namespace Encryption.Aspect.ChangeClientCommunication
                 if (!ACKSended)
                 {
                     Type myType = OBJECT_THIS.GetType();
-                    FieldInfo[] fieldInfo = myType.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-                    for (int i = 0; i < fieldInfo.Length; i++)
+                    FieldInfo[] fields = myType.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+                    for (int i = 0; i < fields.Length; i++)
                     {
-                        if (fieldInfo[i].Name.Equals("swSender"))
+                        if (fields[i].Name.Equals("swSender"))
                         {
-                            StreamWriter flush = (StreamWriter)fieldInfo[i].GetValue(OBJECT_THIS);
-                            flush.WriteLine("\n");
-                            flush.Flush();
+                            StreamWriter sender = (StreamWriter)fields[i].GetValue(OBJECT_THIS);
+                            sender.WriteLine("\n");
+                            sender.Flush();
                             // The flag is set only when a field named swSender exists. Without
                             // one, every BEFORE call searches again.
                             ACKSended = true;

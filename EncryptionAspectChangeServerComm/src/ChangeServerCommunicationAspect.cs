@@ -45,10 +45,10 @@ namespace Encryption.Aspect.ChangeServerCommunication{
 				// field, not the aspect's writer, and only once per process.
 				if(!ACKSended){
 					Type t = OBJECT_THIS.GetType();
-					FieldInfo[] properties = t.GetFields (BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public);
-					for (int i = 0; i < properties.Length; i++) {
-						if(properties[i].Name.Equals("swSender")){
-							StreamWriter sender = (StreamWriter)(properties [i].GetValue (OBJECT_THIS));
+					FieldInfo[] fields = t.GetFields (BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public);
+					for (int i = 0; i < fields.Length; i++) {
+						if(fields[i].Name.Equals("swSender")){
+							StreamWriter sender = (StreamWriter)(fields [i].GetValue (OBJECT_THIS));
 							sender.WriteLine ("\n");
 							sender.Flush ();
 							ACKSended = true;

@@ -128,13 +128,13 @@ namespace FTP.Aspect
             }
         }
 
-        private static string Decrypt(string PlainText, string Password, string SaltValue, string HashAlgorithm, int PasswordIterations, string InitialVector, int KeySize)
+        private static string Decrypt(string CipherText, string Password, string SaltValue, string HashAlgorithm, int PasswordIterations, string InitialVector, int KeySize)
         {
             try
             {
                 byte[] InitialVectorBytes = Encoding.ASCII.GetBytes(InitialVector);
                 byte[] SaltValueBytes = Encoding.ASCII.GetBytes(SaltValue);
-                byte[] CipherTextBytes = Convert.FromBase64String(PlainText);
+                byte[] CipherTextBytes = Convert.FromBase64String(CipherText);
                 PasswordDeriveBytes DerivedPassword = new PasswordDeriveBytes(Password, SaltValueBytes, HashAlgorithm, PasswordIterations);
                 byte[] KeyBytes = DerivedPassword.GetBytes(KeySize / 8);
                 RijndaelManaged SymmetricKey = new RijndaelManaged();

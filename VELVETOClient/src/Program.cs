@@ -51,15 +51,15 @@ namespace VELVETO.Client
                 // Keeps LoadXml from resolving external resources referenced by the received
                 // document.
                 doc.XmlResolver = null;
-                    // Skips the first eight characters, so the XML starts two characters after
-                    // "enable". A shorter command or malformed XML throws here, and no "ok" is
-                    // sent.
-                    doc.LoadXml(command.Substring(8));
-                    // The relative path resolves against the current working directory, not the
-                    // executable's folder.
-                    doc.Save("aspect.xml");
-                    swSender.WriteLine("ok");
-                    swSender.Flush();
+                // Skips the first eight characters, so the XML starts two characters after
+                // "enable". A shorter command or malformed XML throws here, and no "ok" is
+                // sent.
+                doc.LoadXml(command.Substring(8));
+                // The relative path resolves against the current working directory, not the
+                // executable's folder.
+                doc.Save("aspect.xml");
+                swSender.WriteLine("ok");
+                swSender.Flush();
             }
             else if (command.StartsWith("disable"))
             {
