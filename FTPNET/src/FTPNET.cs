@@ -685,8 +685,8 @@ namespace FTP.NET
 			this.Menu = this.mnuMain;
 			this.Name = "FTPNET";
 			this.Text = "FTP.NET";
-			this.Closed += new System.EventHandler(this.Form1_Closed);
-			this.Load += new System.EventHandler(this.Form1_Load);
+			this.Closed += new System.EventHandler(this.FTPNET_Closed);
+			this.Load += new System.EventHandler(this.FTPNET_Load);
 			this.Resize += new System.EventHandler(this.FTPNET_Resize);
 			this.tabQueueTrans.ResumeLayout(false);
 			this.tabPage1.ResumeLayout(false);
@@ -714,10 +714,10 @@ namespace FTP.NET
 			NewConnDlg.txtHost.Text = this.host;
 			NewConnDlg.txtPort.Text = this.port.ToString();
 
-			bool Success = true;
+			bool retry = true;
 			// The dialog reopens with the entered values until a connection succeeds or the user
 			// cancels.
-			while (Success) 
+			while (retry) 
 			{
 				if (NewConnDlg.ShowDialog() == DialogResult.OK) 
 				{
@@ -728,12 +728,12 @@ namespace FTP.NET
 					this.remotePath = "";
 				
 					if (ConnectToServer()) 
-						Success = false;
+						retry = false;
 					else 
-						Success = true;
+						retry = true;
 				} 
 				else 
-					Success = false;
+					retry = false;
 			}
 		}
 		private bool ConnectToServer()
@@ -1006,7 +1006,7 @@ namespace FTP.NET
 
 			return true;
 		}
-		private void populateLocalDirs(string path)
+		private void PopulateLocalDirs(string path)
 		{
 			SortedList Dirs = new SortedList();
 			DirectoryInfo di = new DirectoryInfo(path);
@@ -1126,7 +1126,7 @@ namespace FTP.NET
 			else 
 				AddItemToQueue(ftpItem,FTPDirection.Down);
 		}
-		private void Form1_Closed(object sender, EventArgs e)
+		private void FTPNET_Closed(object sender, EventArgs e)
 		{
 			this.tmrQueueCheck.Stop();
 			this.tmrNoOp.Stop();
@@ -1339,13 +1339,13 @@ namespace FTP.NET
 		}
 		#endregion
 
-		private void Form1_Load(object sender, EventArgs e)
+		private void FTPNET_Load(object sender, EventArgs e)
 		{
 			this.localDirs = new Hashtable();
 			this.remoteDirs = new Hashtable();
 
 			// The local list starts at the current drive's root, the folder that gets no ".." entry.
-			this.populateLocalDirs(Path.GetPathRoot(Directory.GetCurrentDirectory()));
+			this.PopulateLocalDirs(Path.GetPathRoot(Directory.GetCurrentDirectory()));
 			this.PopulateList(Path.GetPathRoot(Directory.GetCurrentDirectory()), this.lvLocal);
 
 			port = 21;
@@ -1366,7 +1366,7 @@ namespace FTP.NET
 			{
 				try
 				{
-					this.populateLocalDirs(ftpItem.localPath);
+					this.PopulateLocalDirs(ftpItem.localPath);
 				}
 				catch (UnauthorizedAccessException)
 				{
@@ -1384,10 +1384,10 @@ namespace FTP.NET
 		{
 			if (!this.InvokeRequired) 
 			{
-				// The cache key is removed first, because populateLocalDirs does not overwrite an
+				// The cache key is removed first, because PopulateLocalDirs does not overwrite an
 				// existing entry.
 				this.localDirs.Remove(this.lvLocal.Tag);
-				this.populateLocalDirs(this.lvLocal.Tag.ToString());
+				this.PopulateLocalDirs(this.lvLocal.Tag.ToString());
 				this.PopulateList(this.lvLocal.Tag.ToString(),this.lvLocal);
 			} 
 			else 
@@ -1497,7 +1497,7 @@ namespace FTP.NET
 					
 				}
 
-				this.populateLocalDirs(dirItem.localPath);
+				this.PopulateLocalDirs(dirItem.localPath);
 				Items = (SortedList) this.localDirs[dirItem.localPath];
 			}
 
@@ -1968,7 +1968,7 @@ namespace FTP.NET
 			
 			this.SetupPanels((int)nudThreads.Value);
 
-			// Each change is saved to the registry key that Form1_Load reads.
+			// Each change is saved to the registry key that FTPNET_Load reads.
 			using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software/FTP.NET"))
 				key.SetValue("MaxThreads",(int)nudThreads.Value);
 			this.pnlTransferringItems.Invalidate();
