@@ -36,15 +36,14 @@ namespace Tests
 		/// </summary>
 		private static int Dismissing(FTPNET form, Action call)
 		{
-			HashSet<Form> closed = new HashSet<Form>();
+			int closed = 0;
 			Timer timer = new Timer { Interval = 100 };
 			timer.Tick += (sender, e) =>
 			{
 				foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f != form).ToArray())
 				{
-					// A closed dialog may still be listed at the next tick; it counts once.
 					dialog.Close();
-					closed.Add(dialog);
+					closed++;
 				}
 			};
 			timer.Start();
@@ -56,7 +55,7 @@ namespace Tests
 			{
 				timer.Stop();
 			}
-			return closed.Count;
+			return closed;
 		}
 
 		private static void PumpUntil(Func<bool> done)
